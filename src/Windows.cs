@@ -1,15 +1,7 @@
-using Aecc_Post_Process_Kinematic_Tool;
-using Civil3DCsharpLib;
 using System;
 using System.Collections.Generic;
 
-using Autodesk.Aec.Interop.Land;
 using Exception = System.Exception;
-using static Civil3DCsharpLib.LogClass;
-using PointOrderComrare;
-using Civil3DCsharpLib.Export;
-using PostProcess.Export;
-using PostProcess.Serializer;
 
 namespace PPK
 {
