@@ -17,6 +17,7 @@ public class TransformationTools
 
     public TransformationTools(string targetSysWkt, GeoidModelFile sourceGeoid, GeoidModelFile targetGeoid)
     {
+        _geoidElevationTool = new GeoidElevationTool(sourceGeoid, targetGeoid);
         // With an empty WKT both transforms stay null, and TransformLocal and TransformWgs then
         // return zeros.
         if (string.IsNullOrEmpty(targetSysWkt)) return;
@@ -32,7 +33,6 @@ public class TransformationTools
                 CoordinateReferenceSystemUtil.GetCoordinateReferenceSystem(targetSysWkt);
             _transform2Local = CoordinateReferenceSystemTransformation.Load(ecef, targetCrsDef);
             _transform2Wgs = CoordinateReferenceSystemTransformation.Load(targetCrsDef, ecef);
-            _geoidElevationTool = new GeoidElevationTool(sourceGeoid, targetGeoid);
         }
         catch (Exception ex)
         {
@@ -94,8 +94,9 @@ public class TransformationTools
         {
             if(_transform2Local is not null)
             {
-                double x = xyz[1];
-                double y = xyz[0];
+                // Local coordinates come in as easting, northing, height, the transform's own order.
+                double x = xyz[0];
+                double y = xyz[1];
                 double z = xyz[2];
                 Utils.TransformNoException(_transform2Wgs, ref x, ref y, ref z);
                 // The output is put back in latitude, longitude, height order.

@@ -172,7 +172,7 @@ public class Utilities
 
     /// <summary>
     /// Parses "d m s" separated by single spaces; the sign of the degrees applies to the whole
-    /// value, so "-12 30 0" gives -12.5 and "-0 30 0" gives 0.5.
+    /// value, so "-12 30 0" gives -12.5 and "-0 30 0" gives -0.5.
     /// </summary>
     public static double DMStoDouble(string text)
     {
@@ -181,7 +181,7 @@ public class Utilities
         var len = txt.Length;
         if (len == 1) return Convert.ToDouble(text);
         var d = Convert.ToDouble(txt[0]);
-        var neg = d < 0;
+        var neg = txt[0].StartsWith("-");
         d = Math.Abs(d);
         if (len >= 2) d += Convert.ToDouble(txt[1]) / 60.0;
         if (len >= 3) d += Convert.ToDouble(txt[2]) / 3600.0;
