@@ -60,6 +60,8 @@ public partial class RinexWindow
         // Set only after SetInitialValues so that the SelectionChanged handlers fired while the
         // controls are filled return early.
         _initialized = true;
+        // Filling the coordinate boxes above raised their TextChanged; that is no edit.
+        _localChanged = false;
     }
 
     public void SetInitialValues(RinexFileInformation selectedItem, GeoCoordinateSystem gcs)
@@ -128,7 +130,7 @@ public partial class RinexWindow
             //  only show the navigation files that where loaded
             foreach (var it in _rfi.FileNames.Where(it => !it.ToLower().EndsWith("o")))
                 NavFiles.Items.Add(it);
-        GeoidModel.Text = "Geoid Model: dd";
+        GeoidModel.Text = "Geoid Model: " + MainWindow.TargetGeoid?.DisplayName;
     }
 
     #endregion ctor
@@ -170,8 +172,10 @@ public partial class RinexWindow
     {
         //check for height units
         var ovHeight = _rfi.Ant[2];
-        var ovPos = _rfi.Pos;
-        var ovFileNames = _rfi.FileNames;
+        // Copies: the ECEF branch writes into the receiver's own array and the navigation files are
+        // removed from its own list, so the originals would change with the edits.
+        var ovPos = _rfi.Pos.ToArray();
+        var ovFileNames = _rfi.FileNames.ToList();
         var ovStartTime = _rfi.StartTime;
         var ovEndTime = _rfi.EndTime;
         // A non-numeric height throws here before anything is saved, and the handler does not
@@ -236,7 +240,7 @@ public partial class RinexWindow
         //
         // if an edit was made and data is in result grid
         //
-        if (_rfi.Ant[2] != ovHeight || !_rfi.Pos.SequenceEqual(ovPos) || _rfi.FileNames != ovFileNames ||
+        if (_rfi.Ant[2] != ovHeight || !_rfi.Pos.SequenceEqual(ovPos) || !_rfi.FileNames.SequenceEqual(ovFileNames) ||
             _rfi.StartTime != ovStartTime || _rfi.EndTime != ovEndTime)
             if (HasData)
             {
@@ -417,7 +421,7 @@ public partial class RinexWindow
         tb.ToolTip = message;
     }
 
-    private static DateTime ConvertTimeLocal(DateTime date)
+    internal static DateTime ConvertTimeLocal(DateTime date)
     {
         // The file times are treated as UTC; the kind is cleared so the conversion ignores
         // whatever kind the value carries.
