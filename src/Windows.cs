@@ -16,6 +16,37 @@ namespace PPK
         internal FilterType Type { get; set; }
         internal object Value1 { get; set; }
         internal object Value2 { get; set; }
+
+        /// <summary>
+        /// Whether the point's PropertyName value passes; Between excludes both bounds, as the
+        /// dialog shows it, and a value that is not a number fails.
+        /// </summary>
+        internal bool Passes(GpsPointInformation point)
+        {
+            if (Type == FilterType.Unfiltered) return true;
+            var value = typeof(GpsPointInformation).GetProperty(PropertyName)?.GetValue(point);
+            if (!double.TryParse(Convert.ToString(value), out var v) ||
+                !double.TryParse(Convert.ToString(Value1), out var first))
+                return false;
+            double.TryParse(Convert.ToString(Value2), out var second);
+            switch (Type)
+            {
+                case FilterType.Equal:
+                    return v == first;
+                case FilterType.NotEqual:
+                    return v != first;
+                case FilterType.GreaterThan:
+                    return v > first;
+                case FilterType.GreaterThanOrEqual:
+                    return v >= first;
+                case FilterType.LessThan:
+                    return v < first;
+                case FilterType.LessThanOrEqual:
+                    return v <= first;
+                default:
+                    return v > first && v < second;
+            }
+        }
     }
 
     public class ObservableCollectionEx<T> : System.Collections.ObjectModel.ObservableCollection<T>
