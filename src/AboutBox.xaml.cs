@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Navigation;
 
@@ -9,6 +10,8 @@ public partial class AboutBox
     public AboutBox()
     {
         InitializeComponent();
+        var assembly = Assembly.GetExecutingAssembly();
+        ProductInfo.Text = $"{assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title} {assembly.GetName().Version}";
     }
 
     //==========================================================================================
