@@ -175,8 +175,8 @@ public partial class MainWindow
     private void BuildColumns()
     {
         PointGrid.Columns.Clear();
-        var angle = new Converter(value => Utilities.FormatAngle(value));
-        var localTime = new Converter(value => value is DateTime time ? RinexWindow.ConvertTimeLocal(time) : value);
+        var angle = new DisplayConverter(value => Utilities.FormatAngle(value));
+        var localTime = new DisplayConverter(value => value is DateTime time ? RinexWindow.ConvertTimeLocal(time) : value);
         AddColumn("Number", nameof(GpsPointInformation.Number), true);
         AddColumn("Type", nameof(GpsPointInformation.Role), _settings.Grid_TypeColumn);
         AddColumn("GPS time", nameof(GpsPointInformation.Gpst), _settings.Grid_GPSTimeColumn);
@@ -277,11 +277,11 @@ public partial class MainWindow
     /// <summary>
     /// Formats a bound value for display.
     /// </summary>
-    private sealed class Converter : IValueConverter
+    private sealed class DisplayConverter : IValueConverter
     {
         private readonly Func<object, object> _convert;
 
-        public Converter(Func<object, object> convert)
+        public DisplayConverter(Func<object, object> convert)
         {
             _convert = convert;
         }
