@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using AeccGeoidTool;
 using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 using Microsoft.Win32;
 using PPK.Properties;
 
@@ -218,7 +217,7 @@ public partial class MainWindow
         }
         menu.Items.Add(new Separator());
         var clear = new MenuItem {Header = "Clear filter"};
-        clear.Click += (_, _) => ClearFilter();
+        clear.Click += (_, _) => ApplyFilter(new PropertyFilter());
         menu.Items.Add(clear);
         PointGrid.Columns.Add(new DataGridTextColumn
         {
@@ -234,20 +233,18 @@ public partial class MainWindow
         dialog.SetFilter(ref cf, tag, header);
         dialog.ShowDialog();
         dialog.Close();
-        if (cf.Type == FilterType.Unfiltered) return;
-        foreach (var point in Points)
-        {
-            point.Filtered = !cf.Passes(point);
-            point.NotifyPropertyChanged(nameof(GpsPointInformation.Filtered));
-        }
-        GeometryTools.DrawPointsOnScreen(Points);
+        if (cf.Type != FilterType.Unfiltered)
+            ApplyFilter(cf);
     }
 
-    private void ClearFilter()
+    /// <summary>
+    /// An unfiltered PropertyFilter passes every point, which clears the filter.
+    /// </summary>
+    private void ApplyFilter(PropertyFilter filter)
     {
         foreach (var point in Points)
         {
-            point.Filtered = false;
+            point.Filtered = !filter.Passes(point);
             point.NotifyPropertyChanged(nameof(GpsPointInformation.Filtered));
         }
         GeometryTools.DrawPointsOnScreen(Points);
@@ -307,14 +304,10 @@ public partial class MainWindow
             BuildColumns();
         if (_options.InvalidateGeoid)
         {
-            var transformation = Transformation();
+            var tools = new RtkLibTools(Transformation());
             foreach (var point in Points)
             {
-                var local = transformation.Ecef2Local(new[] {point.EcefX, point.EcefY, point.EcefZ});
-                point.X = local[0];
-                point.Y = local[1];
-                point.Z = local[2];
-                point.Location = new Point3d(local[0], local[1], local[2]);
+                tools.SetLocal(point);
                 foreach (var name in new[] {nameof(point.X), nameof(point.Y), nameof(point.Z), nameof(point.Location)})
                     point.NotifyPropertyChanged(name);
             }
