@@ -271,6 +271,20 @@ public partial class MainWindow
         GeometryTools.DrawPointsOnScreen(Points);
     }
 
+    private void CalculatePoint_Click(object sender, RoutedEventArgs e)
+    {
+        var selected = PointGrid.SelectedItems.Cast<GpsPointInformation>().Where(p => !p.Removed && !p.Filtered).ToList();
+        if (selected.Count < 2)
+        {
+            MessageBox.Show("Select two or more points to calculate a point from.", Title,
+                MessageBoxButton.OK, MessageBoxImage.Information);
+            return;
+        }
+        var highest = Points.Select(p => uint.TryParse(p.Number, out var number) ? number : 0).DefaultIfEmpty().Max();
+        Points.Add(new RtkLibTools(Transformation()).Calculate(selected, highest + 1));
+        GeometryTools.DrawPointsOnScreen(Points);
+    }
+
     /// <summary>
     /// Formats a bound value for display.
     /// </summary>

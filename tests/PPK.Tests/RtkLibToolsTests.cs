@@ -109,6 +109,26 @@ public class RtkLibToolsTests
     }
 
     [Fact]
+    public void TheCalculatedPointIsTheWeightedMeanOfThePoints()
+    {
+        var tools = new RtkLibTools(Utm54);
+        var kinematic = tools.Process(new[] {Base, Rover}, 1).Skip(1).ToList();
+
+        var point = tools.Calculate(kinematic, 11);
+        Assert.Equal(PointType.Calculated, point.Role);
+        Assert.Equal("11", point.Number);
+        Assert.Equal(kinematic.Average(p => p.EcefX), point.EcefX, 4);
+        Assert.Equal(kinematic.Average(p => p.EcefY), point.EcefY, 4);
+        Assert.Equal(kinematic.Average(p => p.EcefZ), point.EcefZ, 4);
+        Assert.Equal(Utilities.StandardDeviation(kinematic.Select(p => p.Y).ToList()), point.SdN);
+
+        var far = kinematic.MaxBy(p => Math.Abs(p.EcefX - point.EcefX))!;
+        far.Weight = 2;
+        var weighted = tools.Calculate(kinematic, 11);
+        Assert.True(Math.Abs(weighted.EcefX - far.EcefX) < Math.Abs(point.EcefX - far.EcefX));
+    }
+
+    [Fact]
     public void ARoverWithoutABaseOrARunWithoutASolutionIsRefusedByName()
     {
         var noBase = Assert.Throws<InvalidOperationException>(() => new RtkLibTools(Utm54).Process(new[] {Rover}, 1));
