@@ -46,9 +46,8 @@ namespace PPK
             // ExtendArgument extends the line, so its unit length does not limit the hit.
             spline.IntersectWith(_line, Intersect.ExtendArgument, ptsin, IntPtr.Zero, IntPtr.Zero);
 
-            // Any count but exactly one intersection yields NaN; the Y is cast through float, so
-            // precision drops to about seven digits.
-            return ptsin.Count == 1 ? (float) ptsin[0].Y : double.NaN;
+            // Any count but exactly one intersection yields NaN.
+            return ptsin.Count == 1 ? ptsin[0].Y : double.NaN;
         }
     }
 }

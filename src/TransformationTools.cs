@@ -43,9 +43,10 @@ public class TransformationTools
     public double[] Local2Ecef(double[] local)
     {
         var xyz = TransformWgs(local);
-        // The geoid delta is added to the height from the projected transform before converting to
-        // ECEF.
-        var delta = _geoidElevationTool.GetElevationDelta(new Point3d(local[0], local[1], 0.0));
+        // The geoid delta, looked up at the geographic position (longitude, latitude) that the
+        // models are gridded in, is added to the height from the projected transform before
+        // converting to ECEF.
+        var delta = _geoidElevationTool.GetElevationDelta(new Point3d(xyz[1], xyz[0], 0.0));
         xyz[2] += delta.Z;
         return EcefUtilities.Llh2Ecef(xyz.ToArray());
     }
@@ -57,7 +58,7 @@ public class TransformationTools
         // transform.
         if (xyz.SequenceEqual(local)) return local;
         var llh = EcefUtilities.Ecef2Llh(xyz);
-        var delta = _geoidElevationTool.GetElevationDelta(new Point3d(xyz[0], xyz[1], xyz[2]));
+        var delta = _geoidElevationTool.GetElevationDelta(new Point3d(llh[1], llh[0], 0.0));
         llh[2] -= delta.Z;
         local = TransformLocal(llh);
         return local;
