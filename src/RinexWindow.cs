@@ -16,6 +16,7 @@ namespace PPK;
 public partial class RinexWindow
 {
     private bool _localChanged;
+    private string _heightText;
     private readonly bool _initialized;
     private RinexFileInformation _rfi;
     private GeoCoordinateSystem _gcs;
@@ -87,7 +88,7 @@ public partial class RinexWindow
             ovHeight = ovHeight / 0.3048;
 
         // populate the controls with the current values
-        AntennaHeight.Text = $"{ovHeight:F4}";
+        AntennaHeight.Text = _heightText = $"{ovHeight:F4}";
 
         FirstObs.Text = ConvertTimeLocal(_rfi.StartTime).ToLongTimeString();
         FirstObsText.Text = "First observation: " + ConvertTimeLocal(_rfi.StartTimeFile).ToLongTimeString() + "";
@@ -172,45 +173,61 @@ public partial class RinexWindow
     {
         //check for height units
         var ovHeight = _rfi.Ant[2];
+        var ovRole = _rfi.Role;
         // Copies: the ECEF branch writes into the receiver's own array and the navigation files are
         // removed from its own list, so the originals would change with the edits.
         var ovPos = _rfi.Pos.ToArray();
         var ovFileNames = _rfi.FileNames.ToList();
         var ovStartTime = _rfi.StartTime;
         var ovEndTime = _rfi.EndTime;
-        // A non-numeric height throws here before anything is saved, and the handler does not
-        // catch it.
-        var height = Convert.ToDouble(AntennaHeight.Text);
-        if (_gcs.GeoUnit == GeoCSUnit.Foot || _gcs.GeoUnit == GeoCSUnit.IFoot)
-            height *= 0.3048;
-
-        _rfi.Ant[2] = height;
-        // The position is re-read only after a coordinate box was typed in, so the F4 rounding of
-        // the displayed values does not alter an unedited position.
-        if (_localChanged)
+        // A height or coordinate that is not a number keeps the dialog open with the receiver as
+        // it was.
+        try
         {
-            // Each branch parses the boxes in the format the LocalCheck index last filled them
-            // with.
-            if (LocalCheck.SelectedIndex == 0)
+            var height = Convert.ToDouble(AntennaHeight.Text);
+            if (_gcs.GeoUnit == GeoCSUnit.Foot || _gcs.GeoUnit == GeoCSUnit.IFoot)
+                height *= 0.3048;
+
+            // Read back only when typed in, so the F4 rounding of the shown value, in feet or
+            // metres, does not alter an unedited height.
+            if (AntennaHeight.Text != _heightText)
+                _rfi.Ant[2] = height;
+            // The position is re-read only after a coordinate box was typed in, so the F4 rounding
+            // of the displayed values does not alter an unedited position.
+            if (_localChanged)
             {
-                _local[0] = Convert.ToDouble(LocalB.Text);
-                _local[1] = Convert.ToDouble(LocalA.Text);
-                _local[2] = Convert.ToDouble(LocalC.Text);
-                _xyz = _gt.Local2Ecef(_local);
+                // Each branch parses the boxes in the format the LocalCheck index last filled them
+                // with.
+                if (LocalCheck.SelectedIndex == 0)
+                {
+                    _local[0] = Convert.ToDouble(LocalB.Text);
+                    _local[1] = Convert.ToDouble(LocalA.Text);
+                    _local[2] = Convert.ToDouble(LocalC.Text);
+                    _xyz = _gt.Local2Ecef(_local);
+                }
+                else if (LocalCheck.SelectedIndex == 1)
+                {
+                    _llh[0] = Utilities.DMStoDouble(LocalA.Text);
+                    _llh[1] = Utilities.DMStoDouble(LocalB.Text);
+                    _llh[2] = Convert.ToDouble(LocalC.Text);
+                    _xyz = EcefUtilities.Llh2Ecef(_llh);
+                }
+                else
+                {
+                    _xyz[0] = Convert.ToDouble(LocalA.Text);
+                    _xyz[1] = Convert.ToDouble(LocalB.Text);
+                    _xyz[2] = Convert.ToDouble(LocalC.Text);
+                }
             }
-            else if (LocalCheck.SelectedIndex == 1)
-            {
-                _llh[0] = Utilities.DMStoDouble(LocalA.Text);
-                _llh[1] = Utilities.DMStoDouble(LocalB.Text);
-                _llh[2] = Convert.ToDouble(LocalC.Text);
-                _xyz = EcefUtilities.Llh2Ecef(_llh);
-            }
-            else
-            {
-                _xyz[0] = Convert.ToDouble(LocalA.Text);
-                _xyz[1] = Convert.ToDouble(LocalB.Text);
-                _xyz[2] = Convert.ToDouble(LocalC.Text);
-            }
+        }
+        catch (FormatException)
+        {
+            // The ECEF branch writes into the receiver's own array, so its copy is put back.
+            _rfi.Ant[2] = ovHeight;
+            _rfi.Pos = ovPos;
+            MessageBox.Show("The antenna height and the coordinates must be numbers.", Title, MessageBoxButton.OK,
+                MessageBoxImage.Warning);
+            return;
         }
         // Both times are rebuilt from the file limits plus the offsets, so only the time of day
         // typed in takes effect.
@@ -249,10 +266,10 @@ public partial class RinexWindow
                     "To update results grid, select Process.", true, new[] { "Process", "Clear the results", "Cancel" },
                     false, Autodesk.AutoCAD.ApplicationServices.Core.Application.MainWindow.Handle,
                     Autodesk.Windows.TaskDialogIcon.Warning, "Post Process Kinematic Data");
-                // Cancel restores every saved value except the role; the time and height values
-                // were captured before any edits.
+                // Cancel restores every saved value; they were captured before any edits.
                 if (RebuildFlag == 3)
                 {
+                    _rfi.Role = ovRole;
                     _rfi.Ant[2] = ovHeight;
                     _rfi.Pos = ovPos;
                     _rfi.FileNames = ovFileNames;
