@@ -65,16 +65,17 @@ namespace PPK
         public ObservableCollection<LayerInformation> LayerCollection { get; set; } = new ObservableCollection<LayerInformation>();
 
         /// <summary>
-        /// The order matters: DataContext has to be set before LoadSettings fills the flags and
-        /// lists, and the settings reference has to exist before the lists pick saved selections.
+        /// The order matters: the settings reference has to exist before the lists pick saved
+        /// selections, and DataContext is set only after LoadSettings has filled the flags and
+        /// selections, which raise no change notification.
         /// </summary>
         public InsertWindow()
         {
             InitializeComponent();
-            this.DataContext = this;
             BInsert = false;
             _settings = Properties.Settings.Default;
             LoadSettings();
+            this.DataContext = this;
         }
 
         /// <summary>
