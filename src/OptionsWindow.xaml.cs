@@ -60,9 +60,6 @@ namespace PPK
             InitializeComponent();
 
 
-            // The bindings in the XAML resolve against this window's own collections and
-            // properties.
-            DataContext = this;
             _settings = Settings.Default;
 
 
@@ -70,6 +67,10 @@ namespace PPK
             GeometryTools.MakeAllBlocks();
 
             LoadSettings();
+            // The bindings in the XAML resolve against this window's own collections and
+            // properties; set after LoadSettings, as the selections it fills raise no change
+            // notification.
+            DataContext = this;
             string csName;
             csName = ((string)(Application.
                             GetSystemVariable("CGEOCS")));
@@ -372,6 +373,18 @@ namespace PPK
         {
             //Process data entry.
 
+            // A scale that is not a number in invariant form keeps the dialog open with no setting
+            // assigned.
+            if (!double.TryParse(BScale.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var bScale) ||
+                !double.TryParse(CScale.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var cScale) ||
+                !double.TryParse(KScale.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var kScale) ||
+                !double.TryParse(OScale.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var oScale))
+            {
+                MessageBox.Show("The marker scales must be numbers, such as 2.5.", Title, MessageBoxButton.OK,
+                    MessageBoxImage.Warning);
+                return;
+            }
+
             _lastTab = OptionsTabControl.SelectedIndex;
             //General
             _settings.PPK_ElevationMask = ((ComboBoxItem)ElevMaskCombo.SelectedItem)?.Tag.ToString();
@@ -440,12 +453,10 @@ namespace PPK
                 _settings.TG_ColorOccupied = oBrush.Color;
             }
 
-            // Text that is not a number in invariant form throws a FormatException here, before
-            // Save is reached.
-            _settings.TG_BScale = Convert.ToDouble(BScale.Text, CultureInfo.InvariantCulture);
-            _settings.TG_CScale = Convert.ToDouble(CScale.Text, CultureInfo.InvariantCulture);
-            _settings.TG_KScale = Convert.ToDouble(KScale.Text, CultureInfo.InvariantCulture);
-            _settings.TG_OScale = Convert.ToDouble(OScale.Text, CultureInfo.InvariantCulture);
+            _settings.TG_BScale = bScale;
+            _settings.TG_CScale = cScale;
+            _settings.TG_KScale = kScale;
+            _settings.TG_OScale = oScale;
 
             _settings.TG_PathCheck = PathCheckBox.IsChecked == true;
             
@@ -744,8 +755,8 @@ namespace PPK
             try
             {
                 // Values are compared by their string form, so assigning an unchanged value raises
-                // no flag.
-                if (_settings[e.SettingName].ToString() == e.NewValue.ToString())
+                // no flag; a null value compares as null.
+                if (_settings[e.SettingName]?.ToString() == e.NewValue?.ToString())
                 {
                     return;
                 }
@@ -765,7 +776,7 @@ namespace PPK
                     InvalidateResults = InvalidateResults = true;
                 }
 
-                if (e.SettingName == "GeoidModel" || e.SettingName.StartsWith("Grid_DegreeFormat") || e.SettingName.StartsWith(""))
+                if (e.SettingName == "GeoidModel" || e.SettingName.StartsWith("Grid_DegreeFormat"))
                 {
                     InvalidateGeoid = true;
                 }
