@@ -185,7 +185,7 @@ namespace PPK
                             }
                             else
                             {
-                                if (civildoc.CogoPoints.Count > 1)
+                                if (civildoc.CogoPoints.Count > 0)
                                 {
                                     // Steps down past numbers already taken, so the number handed
                                     // out is free.
@@ -541,7 +541,7 @@ namespace PPK
                 foreach (GpsPointInformation pi in pointInfo)
                 {
                     Point3d pt = pi.Location;
-                    if (pi.Role != PointType.BasePoint)
+                    if (pi.Role != PointType.BasePoint && !(pi.Removed || pi.Filtered))
                     {
                         ext.AddPoint(pt);
                     }
@@ -619,6 +619,8 @@ namespace PPK
                 Contents = name
             };
             _markers.Add(mt);
+            TransientManager.CurrentTransientManager.AddTransient(mt, TransientDrawingMode.DirectShortTerm, 128,
+                new IntegerCollection());
         }
 
         /// <summary>
@@ -628,7 +630,7 @@ namespace PPK
         /// </summary>
         private static Scale3d GetScale(ObjectId oid, double kScale, double viewHeight)
         {
-            BlockReference test = new BlockReference(new Point3d(0, 0, 0), oid);
+            using BlockReference test = new BlockReference(new Point3d(0, 0, 0), oid);
             Extents3d bounds = test.GeometricExtents;
             double blockHeightInDWG = bounds.MaxPoint.Y - bounds.MinPoint.Y;
             // A block with zero height divides by zero here.
