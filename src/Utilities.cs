@@ -62,7 +62,7 @@ public class Utilities
     public static string AddWildcards(string[] nFilename)
     {
         var fileInfo = new FileInfo(nFilename[0]);
-        return fileInfo.FullName.Replace(fileInfo.Extension, ".*");
+        return Path.ChangeExtension(fileInfo.FullName, ".*");
     }
 
     /// <summary>
