@@ -35,7 +35,7 @@ namespace PPK
         /// Created fresh by DrawPointsOnScreen; HighLightPoint calls Clear on it, so
         /// DrawPointsOnScreen must have run before any highlighting.
         /// </summary>
-        private static DBObjectCollection _HightlightedPoints;
+        private static DBObjectCollection _highlightedPoints;
         /// <summary>
         /// Marker scales only change when DrawPointsOnScreen zooms; without a zoom the last
         /// computed scales, or 1.0 at first, are reused.
@@ -60,7 +60,7 @@ namespace PPK
         /// <summary>
         /// Returns the highest existing point number below 1000000, or 0 when there are none.
         /// </summary>
-        internal static uint GetNextNumber()
+        internal static uint GetHighestNumber()
         {
             Autodesk.AutoCAD.ApplicationServices.Document doc
                 = Application.DocumentManager.MdiActiveDocument;
@@ -118,14 +118,14 @@ namespace PPK
             {
                 return;
             }
-            PointStyleInfo brp = null;
-            PointStyleInfo bop = null;
-            PointStyleInfo ip = null;
-            PointStyleInfo cp = null;
+            PointStyleInfo baseStyle = null;
+            PointStyleInfo occupiedStyle = null;
+            PointStyleInfo kinematicStyle = null;
+            PointStyleInfo calculatedStyle = null;
             Point3dCollection pts = new Point3dCollection();
             // Each style falls back to the alphabetically first point style when its configured
             // name is not found.
-            GetPointStyles(ref brp, ref bop, ref ip, ref cp);
+            GetPointStyles(ref baseStyle, ref occupiedStyle, ref kinematicStyle, ref calculatedStyle);
             Database db = doc.Database;
             CivilDocument civildoc = CivilApplication.ActiveDocument;
             int count = 0;
@@ -205,19 +205,19 @@ namespace PPK
                             switch (pi.Role)
                             {
                                 case PointType.BasePoint:
-                                    point.StyleId = brp.Id;
+                                    point.StyleId = baseStyle.Id;
                                     break;
 
                                 case PointType.Occupied:
-                                    point.StyleId = bop.Id;
+                                    point.StyleId = occupiedStyle.Id;
                                     break;
 
                                 case PointType.Kinematic:
-                                    point.StyleId = ip.Id;
+                                    point.StyleId = kinematicStyle.Id;
                                     break;
 
                                 case PointType.Calculated:
-                                    point.StyleId = cp.Id;
+                                    point.StyleId = calculatedStyle.Id;
                                     break;
                             }
 
@@ -367,24 +367,24 @@ namespace PPK
             IntegerCollection ic = new IntegerCollection();
             using (TransientManager tm = TransientManager.CurrentTransientManager)
             {
-                if (_HightlightedPoints?.Count > 0)
+                if (_highlightedPoints?.Count > 0)
                 {
                     // Erase then re-add is how a transient changes drawing mode; it is not updated
                     // in place.
-                    foreach (Drawable d in _HightlightedPoints)
+                    foreach (Drawable d in _highlightedPoints)
                     {
                         tm.EraseTransient(d, ic);
                         tm.AddTransient(d, TransientDrawingMode.DirectTopmost, 128, ic);
                     }
                 }
-                _HightlightedPoints.Clear();
+                _highlightedPoints.Clear();
                 foreach (GpsPointInformation pi in highLighted)
                 {
                     // Each point's TransientGraphics must already be set by DrawPointsOnScreen.
                     tm.EraseTransient(pi.TransientGraphics, ic);
                     tm.AddTransient(pi.TransientGraphics, TransientDrawingMode.Highlight, 128, ic);
                     tm.UpdateTransient(pi.TransientGraphics, ic);
-                    _HightlightedPoints.Add(pi.TransientGraphics);
+                    _highlightedPoints.Add(pi.TransientGraphics);
                 }
             }
             // Returns focus to the drawing so the change shows without a click.
@@ -396,16 +396,16 @@ namespace PPK
             using (TransientManager.CurrentTransientManager)
             {
                 Circle c = new Circle(location, Vector3d.ZAxis, .01);
-                _HightlightedPoints.Add(c);
+                _highlightedPoints.Add(c);
                 Line ln = new Line(location, location + new Vector3d(.01, 0, 0));
-                _HightlightedPoints.Add(ln);
+                _highlightedPoints.Add(ln);
             }
         }
 
         /// <summary>
         /// Stops at the first point with no graphics; points after it are left as they are.
         /// </summary>
-        public static void HightlightPointsOnScreen(PointInformationCollection pointInfo)
+        public static void ErasePointsOnScreen(PointInformationCollection pointInfo)
         {
             TransientManager tm = TransientManager.CurrentTransientManager;
             IntegerCollection ic = new IntegerCollection();
@@ -440,7 +440,7 @@ namespace PPK
             // New collections replace the old ones; when bClear is false the earlier objects are
             // no longer tracked here.
             _markers = new DBObjectCollection();
-            _HightlightedPoints = new DBObjectCollection();
+            _highlightedPoints = new DBObjectCollection();
             Point3dCollection path = new Point3dCollection();
             string bName = Settings.TG_BBlock;
             string cName = Settings.TG_CBlock;
@@ -448,33 +448,33 @@ namespace PPK
             string oName = Settings.TG_OBlock;
             // Each marker block is built on demand if the drawing lacks it under its configured
             // name.
-            ObjectId cBlockID = GetBlockId(bName);
-            if (cBlockID == ObjectId.Null)
+            ObjectId baseBlockId = GetBlockId(bName);
+            if (baseBlockId == ObjectId.Null)
             {
-                cBlockID = DrawMarkerBase();
+                baseBlockId = DrawMarkerBase();
             }
 
-            ObjectId nBlockID = GetBlockId(cName);
-            if (nBlockID == ObjectId.Null)
+            ObjectId calculatedBlockId = GetBlockId(cName);
+            if (calculatedBlockId == ObjectId.Null)
             {
-                nBlockID = DrawMarkerComputed();
+                calculatedBlockId = DrawMarkerComputed();
             }
 
-            ObjectId dBlockID = GetBlockId(kName);
-            if (dBlockID == ObjectId.Null)
+            ObjectId kinematicBlockId = GetBlockId(kName);
+            if (kinematicBlockId == ObjectId.Null)
             {
-                dBlockID = DrawMarkerKinematic();
+                kinematicBlockId = DrawMarkerKinematic();
             }
 
-            ObjectId sBlockID = GetBlockId(oName);
-            if (sBlockID == ObjectId.Null)
+            ObjectId occupiedBlockId = GetBlockId(oName);
+            if (occupiedBlockId == ObjectId.Null)
             {
-                sBlockID = DrawMarkerOccupied();
+                occupiedBlockId = DrawMarkerOccupied();
             }
-            Color brGraph = Settings.TG_ColorBase;
-            Color bnGraph = Settings.TG_ColorCalculated;
-            Color bdGraph = Settings.TG_ColorKinematic;
-            Color bsGraph = Settings.TG_ColorOccupied;
+            Color baseColor = Settings.TG_ColorBase;
+            Color calculatedColor = Settings.TG_ColorCalculated;
+            Color kinematicColor = Settings.TG_ColorKinematic;
+            Color occupiedColor = Settings.TG_ColorOccupied;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             using (TransientManager tm = TransientManager.CurrentTransientManager)
             {
@@ -498,15 +498,12 @@ namespace PPK
                 // zoom to.
                 if ((ext != new Extents3d()) && bZoom)
                 {
-                    Point3d extMin = ext.MinPoint;
-                    Point3d extMax = ext.MaxPoint;
-                    Point3d point3d = new Point3d();
                     // Zooms first so the marker scales are computed against the new view height.
-                    double currentHeight = Zoom(extMin, extMax, point3d, 1.05);
-                    _bScale = GetScale(cBlockID, Settings.TG_BScale, currentHeight);
-                    _cScale = GetScale(nBlockID, Settings.TG_CScale, currentHeight);
-                    _kScale = GetScale(dBlockID, Settings.TG_KScale, currentHeight);
-                    _oScale = GetScale(sBlockID, Settings.TG_OScale, currentHeight);
+                    double currentHeight = Zoom(ext.MinPoint, ext.MaxPoint, new Point3d(), 1.05);
+                    _bScale = GetScale(baseBlockId, Settings.TG_BScale, currentHeight);
+                    _cScale = GetScale(calculatedBlockId, Settings.TG_CScale, currentHeight);
+                    _kScale = GetScale(kinematicBlockId, Settings.TG_KScale, currentHeight);
+                    _oScale = GetScale(occupiedBlockId, Settings.TG_OScale, currentHeight);
                 }
 
                 if (path.Count > 1 && Settings.TG_PathCheck)
@@ -551,23 +548,23 @@ namespace PPK
                         switch (pi.Role)
                         {
                             case PointType.BasePoint:
-                                pBlockRef = DrawMarkerByBlock(pt, cBlockID, brGraph, _bScale, out _, false);
+                                pBlockRef = DrawMarkerByBlock(pt, baseBlockId, baseColor, _bScale, out _, false);
                                 break;
 
                             case PointType.Calculated:
                                 // Calculated points whose name ends in "ls" are turned 45 degrees;
                                 // each is labelled at its marker's lower right corner.
-                                pBlockRef = DrawMarkerByBlock(pt, nBlockID, bnGraph, _cScale, out Point3d lblPoint, pi.Number.EndsWith("ls"));
+                                pBlockRef = DrawMarkerByBlock(pt, calculatedBlockId, calculatedColor, _cScale, out Point3d lblPoint, pi.Number.EndsWith("ls"));
                                 LabelPoint(pi.Number, lblPoint, _cScale.Y);
 
                                 break;
 
                             case PointType.Kinematic:
-                                pBlockRef = DrawMarkerByBlock(pt, dBlockID, bdGraph, _kScale, out _, false);
+                                pBlockRef = DrawMarkerByBlock(pt, kinematicBlockId, kinematicColor, _kScale, out _, false);
                                 break;
 
                             case PointType.Occupied:
-                                pBlockRef = DrawMarkerByBlock(pt, sBlockID, bsGraph, _oScale, out _, false);
+                                pBlockRef = DrawMarkerByBlock(pt, occupiedBlockId, occupiedColor, _oScale, out _, false);
                                 break;
                         }
                         // Stored so later highlighting can erase and re-add this same object.
@@ -596,10 +593,7 @@ namespace PPK
                 // first zoom.
                 if ((ext != new Extents3d()) && bZoom)
                 {
-                    Point3d extMin = ext.MinPoint;
-                    Point3d extMax = ext.MaxPoint;
-                    Point3d point3d = new Point3d();
-                    Zoom(extMin, extMax, point3d, 1.05);
+                    Zoom(ext.MinPoint, ext.MaxPoint, new Point3d(), 1.05);
                 }
                 tr.Commit();
             }
@@ -624,17 +618,17 @@ namespace PPK
         }
 
         /// <summary>
-        /// Scales the block so its height is kScale percent of the view height. Example: block
-        /// height 2, kScale 2, view height 500 gives 2 × 500 / 200 = 5, so the marker stands 10
+        /// Scales the block so its height is scalePercent percent of the view height. Example: block
+        /// height 2, scalePercent 2, view height 500 gives 2 × 500 / 200 = 5, so the marker stands 10
         /// units tall, 2% of 500.
         /// </summary>
-        private static Scale3d GetScale(ObjectId oid, double kScale, double viewHeight)
+        private static Scale3d GetScale(ObjectId oid, double scalePercent, double viewHeight)
         {
             using BlockReference test = new BlockReference(new Point3d(0, 0, 0), oid);
             Extents3d bounds = test.GeometricExtents;
             double blockHeightInDWG = bounds.MaxPoint.Y - bounds.MinPoint.Y;
             // A block with zero height divides by zero here.
-            double scaleFactor = kScale * viewHeight / (blockHeightInDWG * 100);
+            double scaleFactor = scalePercent * viewHeight / (blockHeightInDWG * 100);
             return new Scale3d(scaleFactor, scaleFactor, scaleFactor);
         }
 
@@ -645,17 +639,17 @@ namespace PPK
         private static ObjectId DrawMarkerComputed()
         {
             List<Entity> entList = new List<Entity>();
-            double deltaYBase = Math.Atan(1);
+            double quarterPi = Math.Atan(1);
             Circle c = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, 1);
             entList.Add(c);
             Vector3d vZ = Vector3d.ZAxis;
             Vector3d v = new Vector3d(2, 0, 0);
-            Point3d lf = new Point3d(0, 0, 0) + v.RotateBy((deltaYBase), vZ);
-            Point3d rt = new Point3d(0, 0, 0) + v.RotateBy((-3 * deltaYBase), vZ);
+            Point3d lf = new Point3d(0, 0, 0) + v.RotateBy((quarterPi), vZ);
+            Point3d rt = new Point3d(0, 0, 0) + v.RotateBy((-3 * quarterPi), vZ);
             Line l = new Line(lf, rt);
             entList.Add(l);
-            lf = new Point3d(0, 0, 0) + v.RotateBy((-deltaYBase), vZ);
-            rt = new Point3d(0, 0, 0) + v.RotateBy((3 * deltaYBase), vZ);
+            lf = new Point3d(0, 0, 0) + v.RotateBy((-quarterPi), vZ);
+            rt = new Point3d(0, 0, 0) + v.RotateBy((3 * quarterPi), vZ);
             Line l1 = new Line(lf, rt);
             entList.Add(l1);
             return CreateBlock("_PPK_Calculated", entList);
@@ -694,7 +688,7 @@ namespace PPK
         private static ObjectId DrawMarkerOccupied()
         {
             List<Entity> entList = new List<Entity>();
-            double deltaYBase = Math.Atan(1);
+            double quarterPi = Math.Atan(1);
             Point3d toppt = new Point3d(0, 1, 0);
             Line l = new Line(new Point3d(0, 0, 0), toppt);
             entList.Add(l);
@@ -707,11 +701,11 @@ namespace PPK
             Line lf1 = new Line(new Point3d(-0.25, 1.075, 0), new Point3d(-0.25, 1.125, 0));
             entList.Add(lf1);
             // Arc angles 5π/4 to 7π/4 open downward from a centre above the marker.
-            Arc outer = new Arc(new Point3d(0, 1.8, 0), 0.375, 5 * deltaYBase, 7 * deltaYBase);
+            Arc outer = new Arc(new Point3d(0, 1.8, 0), 0.375, 5 * quarterPi, 7 * quarterPi);
             entList.Add(outer);
-            Arc middle = new Arc(new Point3d(0, 1.8, 0), 0.25, 5 * deltaYBase, 7 * deltaYBase);
+            Arc middle = new Arc(new Point3d(0, 1.8, 0), 0.25, 5 * quarterPi, 7 * quarterPi);
             entList.Add(middle);
-            Arc inner = new Arc(new Point3d(0, 1.8, 0), 0.125, 5 * deltaYBase, 7 * deltaYBase);
+            Arc inner = new Arc(new Point3d(0, 1.8, 0), 0.125, 5 * quarterPi, 7 * quarterPi);
             entList.Add(inner);
             return CreateBlock("_PPK_Occupied", entList);
         }
@@ -719,7 +713,7 @@ namespace PPK
         /// <summary>
         /// Returns ObjectId.Null when the drawing has no block of that name.
         /// </summary>
-        private static ObjectId GetBlockId(string v)
+        private static ObjectId GetBlockId(string blockName)
         {
             Database adb = Application.DocumentManager.MdiActiveDocument.Database;
             ObjectId oID = ObjectId.Null;
@@ -728,9 +722,9 @@ namespace PPK
                 if (tr.GetObject(adb.BlockTableId, OpenMode.ForRead) is BlockTable bt)
                 {
                     // Check to see if your block already exists...
-                    if (bt.Has(v))
+                    if (bt.Has(blockName))
                     {
-                        oID = bt[v];
+                        oID = bt[blockName];
                     }
                 }
 
@@ -808,7 +802,7 @@ namespace PPK
         private static ObjectId DrawMarkerKinematic()
         {
             List<Entity> entList = new List<Entity>();
-            double deltaYBase = Math.Atan(1);
+            double quarterPi = Math.Atan(1);
             Line l = new Line(new Point3d(0, 0, 0), new Point3d(0, 1, 0));
             entList.Add(l);
             Arc arc = new Arc(new Point3d(0, 1.45416667, 0), Vector3d.ZAxis, 0.4541667, 4.12947539, 5.29530257);
@@ -820,11 +814,11 @@ namespace PPK
             Line lf = new Line(new Point3d(-0.25, 1.075, 0), new Point3d(-0.25, 1.125, 0));
             entList.Add(lf);
             // Arcs run from 3π/2 through to 0, a quarter turn left of the marker top.
-            Arc outer = new Arc(new Point3d(-.5, 1.55, 0), 0.375, 6 * deltaYBase, 0);
+            Arc outer = new Arc(new Point3d(-.5, 1.55, 0), 0.375, 6 * quarterPi, 0);
             entList.Add(outer);
-            Arc middle = new Arc(new Point3d(-.5, 1.55, 0), 0.25, 6 * deltaYBase, 0);
+            Arc middle = new Arc(new Point3d(-.5, 1.55, 0), 0.25, 6 * quarterPi, 0);
             entList.Add(middle);
-            Arc inner = new Arc(new Point3d(-.5, 1.55, 0), 0.125, 6 * deltaYBase, 0);
+            Arc inner = new Arc(new Point3d(-.5, 1.55, 0), 0.125, 6 * quarterPi, 0);
             entList.Add(inner);
             return CreateBlock("_PPK_Kinematic", entList);
         }
@@ -847,7 +841,7 @@ namespace PPK
                     tm.EraseTransient(obj, ic);
                     obj.Dispose();
                 }
-                foreach (DBObject obj in _HightlightedPoints)
+                foreach (DBObject obj in _highlightedPoints)
                 {
                     tm.EraseTransient(obj, ic);
                     obj.Dispose();
@@ -914,7 +908,7 @@ namespace PPK
                     // corners are given in reverse.
                     using (Line acLine = new Line(pMin, pMax))
                     {
-                        if (acLine.Bounds.HasValue == true)
+                        if (acLine.Bounds.HasValue)
                         {
                             extents = new Extents3d(acLine.Bounds.Value.MinPoint,
                                                     acLine.Bounds.Value.MaxPoint);

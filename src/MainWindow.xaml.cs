@@ -140,7 +140,7 @@ public partial class MainWindow
         Mouse.OverrideCursor = Cursors.Wait;
         try
         {
-            var points = tools.Process(Receivers, GeometryTools.GetNextNumber() + 1);
+            var points = tools.Process(Receivers, GeometryTools.GetHighestNumber() + 1);
             Points.SupressNotification = true;
             Points.Clear();
             foreach (var point in points)

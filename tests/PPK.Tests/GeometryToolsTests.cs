@@ -8,7 +8,7 @@ namespace PPK.Tests;
 public class GeometryToolsTests
 {
     [Fact]
-    public void GetNextNumberGivesTheHighestNumberBelowAMillion()
+    public void GetHighestNumberGivesTheHighestNumberBelowAMillion()
     {
         var civil = CivilApplication.ActiveDocument;
         var settings = civil.Settings.GetSettings<SettingsCmdCreatePoints>();
@@ -18,6 +18,6 @@ public class GeometryToolsTests
             civil.CogoPoints.Add(new Point3d(number, 0, 0), true);
         }
 
-        Assert.Equal(12u, GeometryTools.GetNextNumber());
+        Assert.Equal(12u, GeometryTools.GetHighestNumber());
     }
 }
