@@ -5,6 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Windows.Data;
+using Autodesk.Infrastructure.SpatialReferenceMgd;
 using PPK.Properties;
 using System;
 using System.Collections.Generic;
@@ -71,15 +72,9 @@ namespace PPK
             // properties; set after LoadSettings, as the selections it fills raise no change
             // notification.
             DataContext = this;
-            string csName;
-            csName = ((string)(Application.
-                            GetSystemVariable("CGEOCS")));
+            var csName = (string)Application.GetSystemVariable("CGEOCS");
 
-            var destCoordSys =
-                Autodesk.Infrastructure.
-                    SpatialReferenceMgd.
-                        CoordinateReferenceSystemDefinition.
-                            Load(csName);
+            var destCoordSys = CoordinateReferenceSystemDefinition.Load(csName);
 
             var geoid = new AeccGeoidTool.GeoidElevationTool();
 
@@ -87,14 +82,9 @@ namespace PPK
 
 
 
-            var crst =
-                Autodesk.Infrastructure.
-                    SpatialReferenceMgd.
-                        CoordinateReferenceSystemTransformation.Load(csName, datumCsName);
+            var crst = CoordinateReferenceSystemTransformation.Load(csName, datumCsName);
 
-            Autodesk.Infrastructure.
-                    SpatialReferenceMgd.
-                        CoordinateReferenceSystemDefinition source  = crst.GetSource();
+            CoordinateReferenceSystemDefinition source = crst.GetSource();
 
             double x = source.MinX;
             double y = source.MinY;
@@ -278,15 +268,15 @@ namespace PPK
         }
   
         /// <summary>
-        /// Selects the first item whose Tag string equals v. Every item must be a ComboBoxItem with
-        /// a non-null Tag. If nothing matches, including when v is null, the current selection is
+        /// Selects the first item whose Tag string equals tag. Every item must be a ComboBoxItem with
+        /// a non-null Tag. If nothing matches, including when tag is null, the current selection is
         /// left unchanged.
         /// </summary>
-        static void SetComboBox(ItemsControl cb, string v)
+        static void SetComboBox(ItemsControl cb, string tag)
         {
             foreach (ComboBoxItem item in cb.Items)
             {
-                if (item.Tag.ToString() != v)
+                if (item.Tag.ToString() != tag)
                 {
                     continue;
                 }
@@ -304,10 +294,10 @@ namespace PPK
         {
             var sl = new SortedList<string, BlockInformation>();
 
-            var n = Application.DocumentManager.MdiActiveDocument.Database;
+            var db = Application.DocumentManager.MdiActiveDocument.Database;
 
-            using OpenCloseTransaction trans = n.TransactionManager.StartOpenCloseTransaction();
-            if (trans.GetObject(n.BlockTableId, OpenMode.ForRead) is not BlockTable bt)
+            using OpenCloseTransaction trans = db.TransactionManager.StartOpenCloseTransaction();
+            if (trans.GetObject(db.BlockTableId, OpenMode.ForRead) is not BlockTable bt)
             {
                 return;
             }
@@ -586,8 +576,7 @@ namespace PPK
                 Color = Color.FromColor(brush.Color)
             };
             // The AutoCAD ColorDialog returns a Windows Forms DialogResult, not a WPF bool.
-            var b = colorDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK;
-            if (!b)
+            if (colorDlg.ShowDialog() != System.Windows.Forms.DialogResult.OK)
             {
                 return;
             }
@@ -768,12 +757,12 @@ namespace PPK
 
                 if (e.SettingName.StartsWith("Grid_"))
                 {
-                    InvalidateGrid = InvalidateGrid = true;
+                    InvalidateGrid = true;
                 }
 
                 if (e.SettingName.StartsWith("PPK_"))
                 {
-                    InvalidateResults = InvalidateResults = true;
+                    InvalidateResults = true;
                 }
 
                 if (e.SettingName == "GeoidModel" || e.SettingName.StartsWith("Grid_DegreeFormat"))
