@@ -21,8 +21,6 @@ public partial class RinexWindow
     private RinexFileInformation _rfi;
     private GeoCoordinateSystem _gcs;
 
-    #region IGO
-
     /// <summary>
     /// Set only after the user confirms on OK while results exist; holds the task dialog's button
     /// choice, and 3 means the edits were rolled back.
@@ -30,8 +28,7 @@ public partial class RinexWindow
     public int RebuildFlag { get; set; }
 
     public bool HasData { get; set; }
-    #endregion IGO
-    private TransformationTools _gt;
+    private TransformationTools _transformation;
 
     private double[] _xyz = new double[3];
     private double[] _llh = new double[3];
@@ -69,7 +66,7 @@ public partial class RinexWindow
     {
         // The transformation tools depend on the drawing's coordinate system and both geoid
         // models; with an empty WKT they are left unconfigured.
-        _gt = new TransformationTools(gcs.WktRepresentation, MainWindow.SourceGeoid, MainWindow.TargetGeoid);
+        _transformation = new TransformationTools(gcs.WktRepresentation, MainWindow.SourceGeoid, MainWindow.TargetGeoid);
         _rfi = selectedItem;
         _gcs = gcs;
         Title = "Receiver Information [" + _rfi.Name + "]";
@@ -91,14 +88,14 @@ public partial class RinexWindow
         AntennaHeight.Text = _heightText = $"{ovHeight:F4}";
 
         FirstObs.Text = ConvertTimeLocal(_rfi.StartTime).ToLongTimeString();
-        FirstObsText.Text = "First observation: " + ConvertTimeLocal(_rfi.StartTimeFile).ToLongTimeString() + "";
+        FirstObsText.Text = "First observation: " + ConvertTimeLocal(_rfi.StartTimeFile).ToLongTimeString();
         LastObs.Text = ConvertTimeLocal(_rfi.EndTime).ToLongTimeString();
-        LastObsText.Text = "Last observation: " + ConvertTimeLocal(_rfi.EndTimeFile).ToLongTimeString() + "";
+        LastObsText.Text = "Last observation: " + ConvertTimeLocal(_rfi.EndTimeFile).ToLongTimeString();
 
         // This keeps a reference to the receiver's array, so writing into _xyz in the ECEF branch
         // on OK changes _rfi.Pos directly.
         _xyz = _rfi.Pos;
-        _local = _gt.Ecef2Local(_xyz);
+        _local = _transformation.Ecef2Local(_xyz);
         _llh = EcefUtilities.Ecef2Llh(_xyz);
 
         // Index 1 of the local triple goes in the first box labelled Northing and index 0 in the
@@ -111,19 +108,19 @@ public partial class RinexWindow
         switch (_rfi.Role)
         {
             case ReceiverRole.Base:
-                RoleCombo. SelectedIndex = 0;
-                BaseLocation  .Visibility = Visibility.Visible;
-                TimeGroup  .Visibility = Visibility.Collapsed;
+                RoleCombo.SelectedIndex = 0;
+                BaseLocation.Visibility = Visibility.Visible;
+                TimeGroup.Visibility = Visibility.Collapsed;
                 break;
             case ReceiverRole.Autonomous:
-                RoleCombo. SelectedIndex = 1;
-                BaseLocation  .Visibility = Visibility.Collapsed;
-                TimeGroup  .Visibility = Visibility.Visible;
+                RoleCombo.SelectedIndex = 1;
+                BaseLocation.Visibility = Visibility.Collapsed;
+                TimeGroup.Visibility = Visibility.Visible;
                 break;
             case ReceiverRole.Rover:
-                RoleCombo. SelectedIndex = 2;
-                BaseLocation  .Visibility = Visibility.Collapsed;
-                TimeGroup  .Visibility = Visibility.Visible;
+                RoleCombo.SelectedIndex = 2;
+                BaseLocation.Visibility = Visibility.Collapsed;
+                TimeGroup.Visibility = Visibility.Visible;
                 break;
         }
         //
@@ -154,13 +151,13 @@ public partial class RinexWindow
             // others show the time window.
             if (item.Tag.ToString() == "base")
             {
-                BaseLocation  .Visibility = Visibility.Visible;
-                TimeGroup  .Visibility = Visibility.Collapsed;
+                BaseLocation.Visibility = Visibility.Visible;
+                TimeGroup.Visibility = Visibility.Collapsed;
             }
             else
             {
-                BaseLocation  .Visibility = Visibility.Collapsed;
-                TimeGroup  .Visibility = Visibility.Visible;
+                BaseLocation.Visibility = Visibility.Collapsed;
+                TimeGroup.Visibility = Visibility.Visible;
             }
         }
         catch (Exception ex)
@@ -203,7 +200,7 @@ public partial class RinexWindow
                     _local[0] = Convert.ToDouble(LocalB.Text);
                     _local[1] = Convert.ToDouble(LocalA.Text);
                     _local[2] = Convert.ToDouble(LocalC.Text);
-                    _xyz = _gt.Local2Ecef(_local);
+                    _xyz = _transformation.Local2Ecef(_local);
                 }
                 else if (LocalCheck.SelectedIndex == 1)
                 {
@@ -251,8 +248,8 @@ public partial class RinexWindow
         var newFileList = NavFiles.Items.Cast<string>().ToList();
         // Observation files, which end in "o", are never listed, so only navigation files can be
         // dropped.
-        var fileName = _rfi.FileNames.Where(it => !it.ToLower().EndsWith("o")).ToList();
-        var deleted = fileName.Where(it => !newFileList.Contains(it)).ToList();
+        var navigationFiles = _rfi.FileNames.Where(it => !it.ToLower().EndsWith("o")).ToList();
+        var deleted = navigationFiles.Where(it => !newFileList.Contains(it)).ToList();
         foreach (var f in deleted) _rfi.FileNames.Remove(f);
         //
         // if an edit was made and data is in result grid
