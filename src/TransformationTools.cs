@@ -28,11 +28,11 @@ public class TransformationTools
                 + " AUTHORITY[\"EPSG\", \"6326\"]], PRIMEM[\"Greenwich\", 0, AUTHORITY[\"EPSG\", \"8901\"]], UNIT[\"degree\","
                 + " 0.0174532925199433, AUTHORITY[\"EPSG\", \"9122\"]], AUTHORITY[\"EPSG\", \"4326\"]]";
 
-            CoordinateReferenceSystemDefinition ecef = CoordinateReferenceSystemUtil.GetCoordinateReferenceSystem(sourceWkt);
+            CoordinateReferenceSystemDefinition wgs84 = CoordinateReferenceSystemUtil.GetCoordinateReferenceSystem(sourceWkt);
             CoordinateReferenceSystemDefinition targetCrsDef =
                 CoordinateReferenceSystemUtil.GetCoordinateReferenceSystem(targetSysWkt);
-            _transform2Local = CoordinateReferenceSystemTransformation.Load(ecef, targetCrsDef);
-            _transform2Wgs = CoordinateReferenceSystemTransformation.Load(targetCrsDef, ecef);
+            _transform2Local = CoordinateReferenceSystemTransformation.Load(wgs84, targetCrsDef);
+            _transform2Wgs = CoordinateReferenceSystemTransformation.Load(targetCrsDef, wgs84);
         }
         catch (Exception ex)
         {

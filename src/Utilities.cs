@@ -33,35 +33,35 @@ public class Utilities
     ///     convert Gpst to Utc
     /// </summary>
     /// <param name="gpstWeek"></param>
-    /// <param name="gpstTicks"></param>
+    /// <param name="gpstSeconds"></param>
     /// <param name="leapSeconds"></param>
     /// <returns></returns>
-    public static DateTime Gpst2Utc(string gpstWeek, string gpstTicks, int leapSeconds = 18)
+    public static DateTime Gpst2Utc(string gpstWeek, string gpstSeconds, int leapSeconds = 18)
     {
         // On a parse failure the result is DateTime ticks 0, and callers cannot tell this apart
         // from a real time.
         var date = new DateTime(0);
         if (!int.TryParse(gpstWeek, out var week)) return date;
-        if (!double.TryParse(gpstTicks, out var ticks)) return date;
+        if (!double.TryParse(gpstSeconds, out var seconds)) return date;
         // Seconds of week are rounded to a tenth of a second before the offset is applied.
-        ticks = Math.Round(ticks, 1);
+        seconds = Math.Round(seconds, 1);
         var start = new DateTime(1980, 1, 6, 0, 0, 0);
 
         // GPS time starts on 1980-01-06; week 2000 at 3600 s with 18 leap seconds gives 2018-05-06
         // 00:59:42.
         return start
             .AddDays(week * 7)
-            .AddSeconds(ticks - leapSeconds);
+            .AddSeconds(seconds - leapSeconds);
     }
 
     /// <summary>
     ///     COnverts a filename to a wildcard filename
     /// </summary>
-    /// <param name="nFilename"></param>
+    /// <param name="fileNames"></param>
     /// <returns></returns>
-    public static string AddWildcards(string[] nFilename)
+    public static string AddWildcards(string[] fileNames)
     {
-        var fileInfo = new FileInfo(nFilename[0]);
+        var fileInfo = new FileInfo(fileNames[0]);
         return Path.ChangeExtension(fileInfo.FullName, ".*");
     }
 
