@@ -17,34 +17,34 @@ public partial class FilterValue
 
     //==========================================================================================
 
-    internal void SetFilter(ref PropertyFilter cf, string parameter1, string currentColumnName)
+    internal void SetFilter(ref PropertyFilter cf, string tag, string currentColumnName)
     {
         // The dialog writes into this instance later when OK or Cancel is clicked.
         _cf = cf;
-        _cf.Type = SetFilterType(parameter1);
+        _cf.Type = GetFilterType(tag);
 
         FilterInfo.Content = $"Show points where {currentColumnName} is:";
         var idx = 0;
-        var param2 = "";
+        var secondTag = "";
         // "btn" is shown as two bounds, greater than the first and less than the second; the type
         // stays Between.
-        if (parameter1 == "btn")
+        if (tag == "btn")
         {
-            parameter1 = "gt";
-            param2 = "lt";
+            tag = "gt";
+            secondTag = "lt";
         }
 
         // An empty or unknown tag leaves Filter1 with nothing selected.
-        if (parameter1 != "")
+        if (tag != "")
             foreach (var i in Filter1.Items)
             {
-                if (((ComboBoxItem) i).Tag.ToString() == parameter1)
+                if (((ComboBoxItem) i).Tag.ToString() == tag)
                     Filter1.SelectedIndex = idx;
                 idx += 1;
             }
 
         // For a single-condition filter the second row is hidden and the window shrunk to match.
-        if (param2 == "")
+        if (secondTag == "")
         {
             RowBetween.Height = new GridLength(0);
             RowSecondValue.Height = new GridLength(0);
@@ -62,7 +62,7 @@ public partial class FilterValue
         idx = 0;
         foreach (var i in Filter2.Items)
         {
-            if (((ComboBoxItem) i).Tag.ToString() == param2)
+            if (((ComboBoxItem) i).Tag.ToString() == secondTag)
                 Filter2.SelectedIndex = idx;
             idx += 1;
         }
@@ -70,9 +70,9 @@ public partial class FilterValue
 
     //==========================================================================================
 
-    private static FilterType SetFilterType(string param)
+    private static FilterType GetFilterType(string tag)
     {
-        switch (param)
+        switch (tag)
         {
             case "eq":
                 return FilterType.Equal;
@@ -113,13 +113,13 @@ public partial class FilterValue
     {
         // OK is enabled only while the box just edited parses as a number, so the last key
         // decides.
-        if (sender is ComboBox textBox)
-            OkButton.IsEnabled = double.TryParse(textBox.Text.Trim(), out _);
+        if (sender is ComboBox comboBox)
+            OkButton.IsEnabled = double.TryParse(comboBox.Text.Trim(), out _);
     }
 
     private void Value_KeyUp2(object sender, KeyEventArgs e)
     {
-        if (sender is ComboBox textBox)
-            OkButton.IsEnabled = double.TryParse(textBox.Text.Trim(), out _);
+        if (sender is ComboBox comboBox)
+            OkButton.IsEnabled = double.TryParse(comboBox.Text.Trim(), out _);
     }
 }
