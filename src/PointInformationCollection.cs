@@ -82,12 +82,12 @@ namespace PPK
         public double Velocity { get; set; }
         
         /// <summary>
-        /// Gets or sets the UTM/State Plane Northing
+        /// Gets or sets the UTM/State Plane Easting
         /// </summary>
         public double X { get; set; }
         
         /// <summary>
-        /// Gets or sets the Current UTM zone East
+        /// Gets or sets the Current UTM zone North
         /// </summary>
         public double Y { get; set; }
         
@@ -117,12 +117,12 @@ namespace PPK
         public double EcefZ { get; set; }
 
         /// <summary>
-        /// Gets or sets the standard deviation of North(easting) direction
+        /// Gets or sets the standard deviation of North(northing) direction
         /// </summary>
         public double SdN { get; set; }
         
         /// <summary>
-        /// Gets or sets the standard deviation of East(northing) direction
+        /// Gets or sets the standard deviation of East(easting) direction
         /// </summary>
         public double SdE { get; set; }
         
@@ -132,17 +132,17 @@ namespace PPK
         public double SdU { get; set; }
         
         /// <summary>
-        /// Gets or sets the standard deviation of the correlation between North(easting) and East(northing) directions
+        /// Gets or sets the standard deviation of the correlation between North(northing) and East(easting) directions
         /// </summary>
         public double SdNE { get; set; }
         
         /// <summary>
-        /// Gets or sets the standard deviation of the correlation between East(northing) and Up(down, vertical) directions
+        /// Gets or sets the standard deviation of the correlation between East(easting) and Up(down, vertical) directions
         /// </summary>
         public double SdEU { get; set; }
         
         /// <summary>
-        /// Gets or sets the standard deviation of the correlation between Up(down, vertical) and North(easting) directions
+        /// Gets or sets the standard deviation of the correlation between Up(down, vertical) and North(northing) directions
         /// </summary>
         public double SdUN { get; set; }
 
