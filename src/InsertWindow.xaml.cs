@@ -126,15 +126,15 @@ namespace PPK
             _settings.InsertCalculated = BCalculated;
             _settings.InsertKinematic = BKinematic;
             _settings.InsertOccupied = BOccupied;
-            _settings.PathLayer = PPK.InsertWindow.SelectedLayer.Name;
+            _settings.PathLayer = SelectedLayer.Name;
             // IsChecked is a nullable bool, and comparing with true maps both null and false to
             // false.
             _settings.DrawPath = DrawPathCheckBox.IsChecked == true;
             _settings.AddPointGroup = PointGroupCheck.IsChecked == true;
-            _settings.BPointStyle = PPK.InsertWindow.SelectedBasePointStyle.Name;
-            _settings.KPointStyle = PPK.InsertWindow.SelectedKinematicPointStyle.Name;
-            _settings.SPointStyle = PPK.InsertWindow.SelectedOccupiedPointStyle.Name;
-            _settings.CPointStyle = PPK.InsertWindow.SelectedCalculatedPointStyle.Name;
+            _settings.BPointStyle = SelectedBasePointStyle.Name;
+            _settings.KPointStyle = SelectedKinematicPointStyle.Name;
+            _settings.SPointStyle = SelectedOccupiedPointStyle.Name;
+            _settings.CPointStyle = SelectedCalculatedPointStyle.Name;
             _settings.Save();
         }
         
@@ -247,29 +247,29 @@ namespace PPK
                     // exists leaves that default in place.
                     if (ix == 0)
                     {
-                        PPK.InsertWindow.SelectedOccupiedPointStyle = psi;
-                        PPK.InsertWindow.SelectedBasePointStyle = psi;
-                        PPK.InsertWindow.SelectedKinematicPointStyle = psi;
-                        PPK.InsertWindow.SelectedCalculatedPointStyle = psi;
+                        SelectedOccupiedPointStyle = psi;
+                        SelectedBasePointStyle = psi;
+                        SelectedKinematicPointStyle = psi;
+                        SelectedCalculatedPointStyle = psi;
                     }
                     
                     this.PointStyleInfoCollection.Add(psi);
 
                     if (psi.Name == _settings.SPointStyle)
                     {
-                        PPK.InsertWindow.SelectedOccupiedPointStyle = psi;
+                        SelectedOccupiedPointStyle = psi;
                     }
                     if (psi.Name == _settings.BPointStyle)
                     {
-                        PPK.InsertWindow.SelectedBasePointStyle = psi;
+                        SelectedBasePointStyle = psi;
                     }
                     if (psi.Name == _settings.KPointStyle)
                     {
-                        PPK.InsertWindow.SelectedKinematicPointStyle = psi;
+                        SelectedKinematicPointStyle = psi;
                     }
                     if (psi.Name == _settings.CPointStyle)
                     {
-                        PPK.InsertWindow.SelectedCalculatedPointStyle = psi;
+                        SelectedCalculatedPointStyle = psi;
                     }
 
                     ix++;
@@ -332,12 +332,12 @@ namespace PPK
                 {
                     if (ix == 0)
                     {
-                        PPK.InsertWindow.SelectedLayer = li;
+                        SelectedLayer = li;
                     }
                     this.LayerCollection.Add(li);
                     if (li.Name == _settings.PathLayer)
                     {
-                        PPK.InsertWindow.SelectedLayer = li;
+                        SelectedLayer = li;
                     }
                     ix++;
                 }
