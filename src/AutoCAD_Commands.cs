@@ -43,11 +43,11 @@ public class Commands : IDisposable
             return;
             
         //ensure RTKLib is in the app directory.
-        var exe = Assembly.GetExecutingAssembly();
-        var rtkLibPath = exe.Location;
+        var assembly = Assembly.GetExecutingAssembly();
+        var rtkLibPath = assembly.Location;
         // Strips the module file name from the assembly location, leaving the folder with its
         // trailing separator.
-        rtkLibPath = rtkLibPath.Remove(rtkLibPath.Length - exe.ManifestModule.Name.Length);
+        rtkLibPath = rtkLibPath.Remove(rtkLibPath.Length - assembly.ManifestModule.Name.Length);
         var filePath = rtkLibPath + "rnx2rtkp_win64.exe";
         if (!File.Exists(filePath))
         {

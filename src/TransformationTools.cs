@@ -81,7 +81,7 @@ public class TransformationTools
             }
 
         }
-        catch (Exception e)
+        catch (Exception)
         {
             Utilities.WriteDebugCatch("transform to local");
         }
