@@ -538,10 +538,6 @@ namespace PPK
                 foreach (GpsPointInformation pi in pointInfo)
                 {
                     Point3d pt = pi.Location;
-                    if (pi.Role != PointType.BasePoint && !(pi.Removed || pi.Filtered))
-                    {
-                        ext.AddPoint(pt);
-                    }
                     if (!(pi.Removed || pi.Filtered))
                     {
                         BlockReference pBlockRef = null;
